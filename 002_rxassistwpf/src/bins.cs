@@ -14,6 +14,8 @@ namespace rxassist_wpf
         public BinChangedEventArgs(int _binid) { binid = _binid; }
     }
 
+    public delegate void BinChangedEventHandler(BinChangedEventArgs e);
+
     /// <summary>
     /// Holds the nine workflow bins; each bin's id equals its position in index, and getBinLabel
     /// and getBinID use the same numbering.

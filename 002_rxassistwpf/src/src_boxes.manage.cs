@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using MySql.Data.MySqlClient;
 using System.Data;
-using AutomaticUpdater;
 
 namespace rxassist_wpf
 {

@@ -1,11 +1,12 @@
 #pragma warning disable 1591
 
-namespace rxpoller.DataSet1TableAdapters {
+namespace rxpoller {
     
     
-    public class DataSet1 {
+    public class DataSet1 : System.Data.DataSet {
         
         public DataSet1() {
+            Tables.Add("tblScript");
         }
     }
 }
