@@ -81,16 +81,21 @@ namespace tests
         public void printAbstractor_prints_a_bag_label_and_counts_a_bag_unless_the_scan_is_a_reprint()
         {
             Db.patientWithScript(90001, 90001);
+            Db.patientWithScript(90001, 90002, "Yes");
             const string bags = "SELECT GROUP_CONCAT(`bags` ORDER BY `script_id`) FROM `scriptList` WHERE `script_id` >= 90000";
 
             string output = Db.printed(() => print.printAbstractor("90001"));
             Assert.StartsWith(@"report=reports\BagLabel.rpt", output);
             Assert.Contains("tblScript: scriptid=90001 fname=Ann surname=Test", output);
             Assert.EndsWith(cutCode, output);
-            Assert.Equal("1", Db.scalar(bags));
+            Assert.Equal("1,0", Db.scalar(bags));
 
             Assert.Contains("scriptid=90001", Db.printed(() => print.printAbstractor("r90001")));
-            Assert.Equal("1", Db.scalar(bags));
+            Assert.Equal("1,0", Db.scalar(bags));
+
+            Assert.Contains("scriptid=90002", Db.printed(() => print.printAbstractor("PRX90002")));
+            Assert.Contains("scriptid=90002", Db.printed(() => print.printAbstractor("RAPRX90002")));
+            Assert.Equal("1,1", Db.scalar(bags));
 
             Assert.Equal("", Db.printed(() => print.printAbstractor("90009")));
             Assert.Equal("", Db.printed(() => print.printAbstractor("CB90001")));

@@ -136,7 +136,7 @@ namespace rxassist_wpf
                 {
                     if (Convert.ToBoolean(row["toggled"]) == true)
                     {
-                        enabled.Add(Convert.ToInt32(row["home"]));
+                        if (!enabled.Contains(Convert.ToInt32(row["home"]))) enabled.Add(Convert.ToInt32(row["home"]));
                     }
                     else
                     {
@@ -242,7 +242,7 @@ namespace rxassist_wpf
             {
                 if (row["home"] != DBNull.Value)
                 {
-                    total++;
+                    if (Convert.ToInt32(row["home"]) != -1) total++;
                     if (Convert.ToInt32(row["home"]) == -1)
                     {
                         if (Convert.ToBoolean(row["toggled"]))
@@ -476,6 +476,10 @@ namespace rxassist_wpf
                 case 4: // 8+ Days old
                     binAge_condition = "DATEDIFF(NOW(),`date_modified`) > 7";
                     maxageinbincondition = "More than 7 Days old";
+                    break;
+                case 5: // 35+ Days old
+                    binAge_condition = "DATEDIFF(NOW(),`date_modified`) >= 35";
+                    maxageinbincondition = "35 or more Days old";
                     break;
                 default:
                     binAge_condition = "";

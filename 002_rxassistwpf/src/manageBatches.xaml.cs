@@ -93,12 +93,13 @@ namespace rxassist_wpf
                 MySqlDataAdapter da = new MySqlDataAdapter(strQuery, conn);
                 da.Fill(this.dtBoxes);
             }
-            // Set the is_private scripts
+            // Set the is_private scripts and the boxes
             foreach (DataRow dr in this.dtBoxes.Rows) {
                 // The prefixed id is what the double-click handler later passes to getBox,
                 // getScript and getPrivateString. This keeps a private script apart from a
-                // non-private one with the same number.
+                // non-private one with the same number, and a box apart from a script.
                 if (dr["is_private"].ToString() == "Yes") { dr["id"] = string.Format("PRX{0}", dr["id"]); }
+                if (dr["type"].ToString() == "Box") { dr["id"] = string.Format("B{0}", dr["id"]); }
             }
 
             // The view is bound again after every reload so the grid shows the refilled table.

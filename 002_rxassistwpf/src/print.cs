@@ -16,9 +16,10 @@ namespace rxassist_wpf
         // print label from barcode scanner
         public static void printAbstractor(string _input)
         {
-            // The scanned code may carry an "R" prefix; it is removed for lookup but the raw input
-            // is checked again below to decide whether to count a bag.
-            string barcode = _input.ToUpper().Replace("R", "");
+            // The scanned code may carry a leading "R" reprint mark; it is removed for lookup but the
+            // raw input is checked again below to decide whether to count a bag.
+            string barcode = _input.ToUpper();
+            if (barcode.StartsWith("R")) barcode = barcode.Substring(1);
 
             // Box barcodes are tried first, so a code that passes both isBox and isScript prints
             // only a box label.

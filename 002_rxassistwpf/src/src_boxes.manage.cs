@@ -97,7 +97,7 @@ namespace rxassist_wpf
                     // A prescription is matched on both script_id and is_private, so the private
                     // flag for the listed entry is part of the key.
                     MySqlCommand comm = new MySqlCommand("UPDATE `scriptList` SET `boxid` = NULL WHERE `script_id` = @scriptid AND `is_private` = @private", updateConn);
-                    comm.Parameters.AddWithValue("@scriptid", lstScripts.SelectedValue.ToString());
+                    comm.Parameters.AddWithValue("@scriptid", string.Format("{0}", base_functions.getScript(lstScripts.SelectedValue.ToString())));
                     comm.Parameters.AddWithValue("@private", string.Format("{0}", base_functions.getPrivateString(lstScripts.SelectedValue.ToString())));
                     comm.ExecuteNonQuery();
                 }
