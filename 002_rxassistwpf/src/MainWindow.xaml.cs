@@ -29,7 +29,7 @@ namespace rxassist_wpf
             bins.binChanged += bins_binChanged;
             bins.changeBin(0);
 
-            // Wired after the first fill, so that the lists' start values query nothing.
+            // Wired once the filter and the bins exist; the start values above need no query.
             lstAge.SelectionChanged += lstAge_SelectionChanged;
             lstAgeInBin.SelectionChanged += lstAge_SelectionChanged;
         }
