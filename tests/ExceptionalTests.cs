@@ -2,9 +2,11 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using exceptional;
+using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 
 namespace tests
@@ -58,7 +60,26 @@ namespace tests
             Assert.Contains("version: 1.0.0.0", output);
             Assert.Contains("codebase: " + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "example.exe").Substring(1), output);
             Match built = Regex.Match(output, "builddate: (.*)");
-            Assert.InRange(DateTime.Parse(built.Groups[1].Value), File.GetLastWriteTime(typeof(handlers).Assembly.Location).AddDays(-1), DateTime.Now.AddDays(1));
+            Assert.InRange(DateTime.Parse(built.Groups[1].Value), File.GetLastWriteTime(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "example.exe")).AddDays(-1), DateTime.Now.AddDays(1));
+        }
+
+        [Fact]
+        public void the_crash_zip_packs_only_the_files_that_are_switched_on()
+        {
+            string desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+            Directory.CreateDirectory(desktop);
+            File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "screenshot.png"));
+            File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "crash.log"), "report");
+            handlers._bScreenshot = false;
+            handlers._bSaveInfo = true;
+
+            typeof(handlers).GetMethod("zipUp", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            using (ZipFile zip = new ZipFile(Path.Combine(desktop, "crash.zip")))
+            {
+                Assert.Equal(1, zip.Count);
+                Assert.EndsWith("crash.log", zip[0].Name);
+            }
+            File.Delete(Path.Combine(desktop, "crash.zip"));
         }
 
         [Fact]

@@ -157,19 +157,25 @@ namespace exceptional
 		}
 
 		/// <summary>
-		/// Expects screenshot.png and crash.log in the base directory, written by the earlier
-		/// steps. Both files go to the archive root.
+		/// Packs screenshot.png and crash.log from the base directory, each only when its step is
+		/// switched on and so has just written it. Both files go to the archive root.
 		/// </summary>
 		private static void zipUp()
 		{
 			ZipFile zf = ZipFile.Create(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "/crash.zip");
 
-			zf.BeginUpdate();
-			zf.Add(AppDomain.CurrentDomain.BaseDirectory + "/screenshot.png", "/screenshot.png");
-			zf.Add(AppDomain.CurrentDomain.BaseDirectory + "/crash.log", "/crash.log");
-			
-			zf.CommitUpdate();
-			zf.Close();
+			try
+			{
+				zf.BeginUpdate();
+				if (_bScreenshot) zf.Add(AppDomain.CurrentDomain.BaseDirectory + "/screenshot.png", "/screenshot.png");
+				if (_bSaveInfo) zf.Add(AppDomain.CurrentDomain.BaseDirectory + "/crash.log", "/crash.log");
+				
+				zf.CommitUpdate();
+			}
+			finally
+			{
+				zf.Close();
+			}
 		}
 
 		private static void saveInfo(string path)
@@ -297,11 +303,12 @@ namespace exceptional
 				if (s.Bounds.Y + s.Bounds.Height > _bottomright.Y) _bottomright.Y = s.Bounds.Y + s.Bounds.Height;
 			}
 
-			Bitmap bmp = new Bitmap(_bottomright.X + Math.Abs(_topleft.X), _bottomright.Y + Math.Abs(_topleft.Y));
-			Graphics g = Graphics.FromImage(bmp);
-
-			g.CopyFromScreen(_topleft.X, _topleft.Y, 0, 0, new Size(_bottomright.X + Math.Abs(_topleft.X), _bottomright.Y + Math.Abs(_topleft.Y)));
-			bmp.Save(AppDomain.CurrentDomain.BaseDirectory + "/" + filename, ImageFormat.Png);
+			using (Bitmap bmp = new Bitmap(_bottomright.X + Math.Abs(_topleft.X), _bottomright.Y + Math.Abs(_topleft.Y)))
+			using (Graphics g = Graphics.FromImage(bmp))
+			{
+				g.CopyFromScreen(_topleft.X, _topleft.Y, 0, 0, new Size(_bottomright.X + Math.Abs(_topleft.X), _bottomright.Y + Math.Abs(_topleft.Y)));
+				bmp.Save(AppDomain.CurrentDomain.BaseDirectory + "/" + filename, ImageFormat.Png);
+			}
 		}
 
 		/// <summary>
@@ -312,7 +319,7 @@ namespace exceptional
 		{
 			//Reads out the assembly linker timestamp, handy for
 			//getting release time.
-			string filePath = System.Reflection.Assembly.GetCallingAssembly().Location;
+			string filePath = System.Reflection.Assembly.GetEntryAssembly().Location;
 			const int c_PeHeaderOffset = 60;
 			const int c_LinkerTimestampOffset = 8;
 			byte[] b = new byte[2048];
@@ -335,7 +342,7 @@ namespace exceptional
 			int secondsSince1970 = System.BitConverter.ToInt32(b, i + c_LinkerTimestampOffset);
 			DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0);
 			dt = dt.AddSeconds(secondsSince1970);
-			dt = dt.AddHours(TimeZone.CurrentTimeZone.GetUtcOffset(dt).Hours);
+			dt = dt.Add(TimeZone.CurrentTimeZone.GetUtcOffset(dt));
 			return dt;
 		}
 
@@ -427,7 +434,14 @@ namespace exceptional
 			}
 			sb.Append(Environment.NewLine);
 			sb.Append("IP Address:".PadRight(40));
-			sb.Append(GetCurrentIP());
+			try
+			{
+				sb.Append(GetCurrentIP());
+			}
+			catch (Exception ex1)
+			{
+				sb.Append(ex1.Message);
+			}
 			sb.Append(Environment.NewLine);
 			sb.Append("Current User:".PadRight(40));
 			//Identity.Name can throw a FileLoadException so hook it
