@@ -34,6 +34,13 @@ namespace tests
                 Assert.Equal("Yes", Db.scalar("SELECT `dispatched` FROM `scriptList` WHERE `script_id` = 90001"));
                 Assert.IsType<DateTime>(Db.scalar("SELECT `date_dispatched` FROM `scriptList` WHERE `script_id` = 90001"));
                 Assert.Equal(txtScriptID.TextLength, txtScriptID.SelectionLength);
+
+                // Each click hands its connection back, so later scans open no more of them.
+                const string connections = "SELECT COUNT(*) FROM information_schema.PROCESSLIST";
+                object open = Db.scalar(connections);
+                btnMark.PerformClick();
+                btnMark.PerformClick();
+                Assert.Equal(open, Db.scalar(connections));
             }
         }
 

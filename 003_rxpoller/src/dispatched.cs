@@ -127,18 +127,20 @@ namespace rxpoller
         {
             try
             {
-                MySqlConnection MyCon = new MySqlConnection(DBsettings.MySQLConnectString);
-                MyCon.Open();
+                using (MySqlConnection MyCon = new MySqlConnection(DBsettings.MySQLConnectString))
+                {
+                    MyCon.Open();
 
-                string CommandText = "UPDATE `scriptList` SET `dispatched` = 'Yes', " +
-                                                            "`date_dispatched` = NOW() " +
-                                      "WHERE `script_id` = @scriptId";
+                    string CommandText = "UPDATE `scriptList` SET `dispatched` = 'Yes', " +
+                                                                "`date_dispatched` = NOW() " +
+                                          "WHERE `script_id` = @scriptId";
 
-                MySqlCommand insCommand = new MySqlCommand(CommandText, MyCon);
-                insCommand.Parameters.AddWithValue("@scriptId", txtScriptID.Text.ToString());
-                // The affected-row count is ignored, so an unknown script ID updates nothing and
-                // shows no message.
-                insCommand.ExecuteNonQuery();
+                    MySqlCommand insCommand = new MySqlCommand(CommandText, MyCon);
+                    insCommand.Parameters.AddWithValue("@scriptId", txtScriptID.Text.ToString());
+                    // The affected-row count is ignored, so an unknown script ID updates nothing and
+                    // shows no message.
+                    insCommand.ExecuteNonQuery();
+                }
             }
             catch (Exception error)
             {
@@ -235,6 +237,7 @@ namespace rxpoller
                 {
 
                     MessageBox.Show("Error connecting to MySQL server to obtain bag label information\n Error:" + ex.Message);
+                    return;
                 }
 
                 ReportDocument cryRpt = new ReportDocument();
@@ -301,6 +304,7 @@ namespace rxpoller
                 {
                     MessageBox.Show(error.ToString());
                 }
+                cryRpt.Dispose();
             }
             catch (Exception error)
             {
@@ -347,6 +351,7 @@ namespace rxpoller
                 {
 
                     MessageBox.Show("Error connecting to MySQL server to obtain id label information\n Error:" + ex.Message);
+                    return;
                 }
 
                 ReportDocument cryRpt = new ReportDocument();
@@ -405,6 +410,7 @@ namespace rxpoller
                 {
                     MessageBox.Show(error.ToString());
                 }
+                cryRpt.Dispose();
 
             }
             catch (Exception error)
