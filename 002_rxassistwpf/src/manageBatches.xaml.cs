@@ -37,7 +37,7 @@ namespace rxassist_wpf
             // date normally comes back once across both branches.
             string strQuery = @" SELECT DISTINCT `scheduled_date` FROM `scriptList`
                             UNION ALL
-                            SELECT DISTINCT `scheduled_date` FROM `boxList` WHERE `scheduled_date` NOT IN (SELECT `scheduled_date` FROM `scriptList`)";
+                            SELECT DISTINCT `scheduled_date` FROM `boxList` WHERE `scheduled_date` NOT IN (SELECT `scheduled_date` FROM `scriptList` WHERE `scheduled_date` IS NOT NULL)";
 
             using (MySqlConnection conn = new MySqlConnection(DBsettings.MySQLConnectString))
             {
@@ -130,17 +130,16 @@ namespace rxassist_wpf
                 this.txtInput.Focus();
             } else if (e.Key == Key.Return) {
                 // Scan functionality
-                if (base_functions.getBox(this.txtInput.Text) != null || base_functions.getScript(this.txtInput.Text) != null)
+                if (this.calScheduled.SelectedDate != null && (base_functions.getBox(this.txtInput.Text) != null || base_functions.getScript(this.txtInput.Text) != null))
                 {
                     // The input is checked as a box and as a script in turn, so text that matches
                     // both updates both.
                     if (base_functions.isBox(this.txtInput.Text))
                     {
-                        // The box and its scripts take the same date in one statement. A box with
-                        // no rows in scriptList matches nothing through the inner join, so no row
-                        // is updated.
+                        // The box and its scripts take the same date in one statement. The left
+                        // join also dates a box that holds no scripts yet.
                         runNonQuery(@"UPDATE `boxList`
-                                                    INNER JOIN `scriptList`
+                                                    LEFT JOIN `scriptList`
                                                     ON `scriptList`.`boxid` = `boxList`.`boxid`
                                                     SET `boxList`.`scheduled_date` = @date,
                                                     `scriptList`.`scheduled_date` = @date
@@ -163,8 +162,8 @@ namespace rxassist_wpf
                     // Refresh the lists
                     this.refreshDates();
                     this.refreshBatches();
-                    // The input is cleared only after a recognised scan, so unrecognised text
-                    // stays visible in the box.
+                    // The input is cleared only after a recognised scan on a picked date, so other
+                    // text stays visible in the box.
                     this.txtInput.Clear();
                 }
             }
@@ -185,7 +184,7 @@ namespace rxassist_wpf
                     // This mirrors the scan update: the box and its joined scripts are cleared
                     // together.
                     runNonQuery(@"UPDATE `boxList`
-                                                    INNER JOIN `scriptList`
+                                                    LEFT JOIN `scriptList`
                                                     ON `scriptList`.`boxid` = `boxList`.`boxid`
                                                     SET `boxList`.`scheduled_date` = NULL,
                                                     `scriptList`.`scheduled_date` = NULL

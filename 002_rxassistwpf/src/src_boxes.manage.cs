@@ -110,9 +110,9 @@ namespace rxassist_wpf
             if (e.Key == Key.Return)
             {
 
-                // Text that getScript does not recognise is left in the box and nothing is
-                // written.
-                if (base_functions.getScript(txtAddScript.Text) != null)
+                // Text that getScript does not recognise, or any text while no box is selected, is
+                // left in the box and nothing is written.
+                if (base_functions.getScript(txtAddScript.Text) != null && dgBoxes.SelectedItems.Count > 0)
                 {
                     // Get selected box.
                     DataRowView boxRow = (DataRowView)dgBoxes.SelectedItems[0];
@@ -139,6 +139,7 @@ namespace rxassist_wpf
 
         private void btnReprint_Click(object sender, RoutedEventArgs e)
         {
+            if (dgBoxes.SelectedItems.Count == 0) return;
             DataRowView boxRow = (DataRowView)dgBoxes.SelectedItems[0];
 
             print.printBoxLabel(base_functions.getBox("B" + boxRow["boxid"].ToString()));
@@ -178,7 +179,7 @@ namespace rxassist_wpf
 
         private void dgBoxes_SelectedCellsChanged(object sender, SelectedCellsChangedEventArgs e)
         {
-            if (dgBoxes.Items.Count > 0 && dtBoxes.Rows.Count > 0)
+            if (dgBoxes.Items.Count > 0 && dtBoxes.Rows.Count > 0 && dgBoxes.SelectedItems.Count > 0)
             {
                 // Setting the editors below would otherwise fire their handlers and write these
                 // same values back.
@@ -259,6 +260,7 @@ namespace rxassist_wpf
 
         private void comboBoxName_PreviewKeyUp(object sender, KeyEventArgs e)
         {
+            if (dgBoxes.SelectedItems.Count == 0) return;
             DataRowView boxRow = (DataRowView)dgBoxes.SelectedItems[0];
 
             if (e.Key == Key.Return)
@@ -280,7 +282,7 @@ namespace rxassist_wpf
 
         private void comboScheduled_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (dtBoxes.Rows.Count > 0 && dgBoxes.Items.Count > 0 && !noTrigger)
+            if (dtBoxes.Rows.Count > 0 && dgBoxes.Items.Count > 0 && dgBoxes.SelectedItems.Count > 0 && !noTrigger)
             {
 
                 DataRowView boxRow = (DataRowView)dgBoxes.SelectedItems[0];
@@ -304,7 +306,7 @@ namespace rxassist_wpf
                     if (newItem.Content.ToString() == "No")
                     {
                         base_functions.runQuery(string.Format(@"UPDATE `boxList`
-                                                    INNER JOIN `scriptList`
+                                                    LEFT JOIN `scriptList`
                                                     ON `scriptList`.`boxid` = `boxList`.`boxid`
                                                     SET `boxList`.`scheduled_date` = NULL,
                                                     `scriptList`.`scheduled_date` = NULL
@@ -315,7 +317,7 @@ namespace rxassist_wpf
                         // Choosing Yes schedules for today. The box and its prescriptions get the
                         // same date, formatted as a MySQL DATE literal.
                         base_functions.runQuery(string.Format(@"UPDATE `boxList`
-                                                    INNER JOIN `scriptList`
+                                                    LEFT JOIN `scriptList`
                                                     ON `scriptList`.`boxid` = `boxList`.`boxid`
                                                     SET `boxList`.`scheduled_date` = '{0:yyyy-MM-dd}',
                                                     `scriptList`.`scheduled_date` = '{0:yyyy-MM-dd}'
@@ -329,14 +331,14 @@ namespace rxassist_wpf
 
         private void calScheduled_SelectedDatesChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (dtBoxes.Rows.Count > 0 && dgBoxes.Items.Count > 0 && !noTrigger)
+            if (dtBoxes.Rows.Count > 0 && dgBoxes.Items.Count > 0 && dgBoxes.SelectedItems.Count > 0 && !noTrigger)
             {
 
                 DataRowView boxRow = (DataRowView)dgBoxes.SelectedItems[0];
                 // A date picked on the calendar sets the box and each of its prescriptions to that
                 // day.
                 base_functions.runQuery(string.Format(@"UPDATE `boxList`
-                                                    INNER JOIN `scriptList`
+                                                    LEFT JOIN `scriptList`
                                                     ON `scriptList`.`boxid` = `boxList`.`boxid`
                                                     SET `boxList`.`scheduled_date` = '{0:yyyy-MM-dd}',
                                                     `scriptList`.`scheduled_date` = '{0:yyyy-MM-dd}'
@@ -347,7 +349,7 @@ namespace rxassist_wpf
 
         private void comboBoxName_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (dtBoxes.Rows.Count > 0 && dgBoxes.Items.Count > 0 && !noTrigger)
+            if (dtBoxes.Rows.Count > 0 && dgBoxes.Items.Count > 0 && dgBoxes.SelectedItems.Count > 0 && !noTrigger)
             {
                 if (e.AddedItems.Count > 0)
                 {
