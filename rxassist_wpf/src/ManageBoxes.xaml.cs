@@ -8,7 +8,7 @@ using System.Data;
 namespace rxassist_wpf
 {
     /// <summary>
-    /// Interaction logic for manageBoxes.xaml
+    /// Interaction logic for ManageBoxes.xaml
     /// </summary>
     public partial class ManageBoxes : Window
     {
