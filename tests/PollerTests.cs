@@ -23,7 +23,7 @@ namespace tests
             {
                 window.Show();
                 TextBox txtScriptID = (TextBox)window.Controls.Find("txtScriptID", false)[0];
-                Button btnMark = (Button)window.Controls.Find("btnAddBag", false)[0];
+                Button btnMark = (Button)window.Controls.Find("btnMarkDispatched", false)[0];
 
                 txtScriptID.Text = "90002";
                 btnMark.PerformClick();

@@ -21,8 +21,8 @@ namespace rxpoller
         private IContainer components;
 
         private TextBox txtScriptID;
-        private Button btnReprint;
-        private Button btnAddBag;
+        private Button btnClose;
+        private Button btnMarkDispatched;
 
         [DllImport("user32.dll", EntryPoint = "SystemParametersInfo")]
         public static extern bool SystemParametersInfo(uint uiAction, uint uiParam, uint pvParam, uint fWinIni);
@@ -30,7 +30,7 @@ namespace rxpoller
         [DllImport("user32.dll", EntryPoint = "SetForegroundWindow")]
         public static extern bool SetForegroundWindow(IntPtr hWnd);
 
-        private const int WS_SHOWNORMAL = 1;
+        private const int SW_SHOWNORMAL = 1;
         [DllImport("User32.dll")]
         private static extern bool ShowWindowAsync(IntPtr hWnd, int cmdShow);
 
@@ -44,14 +44,14 @@ namespace rxpoller
         }
 
         /// <summary>
-        /// AcceptButton sends Enter typed in the text box to btnAddBag_Click, so a scan that ends
-        /// in Enter marks the script at once.
+        /// AcceptButton sends Enter typed in the text box to btnMarkDispatched_Click, so a scan that
+        /// ends in Enter marks the script at once.
         /// </summary>
         private void InitializeComponent()
         {
             txtScriptID = new System.Windows.Forms.TextBox();
-            btnReprint = new System.Windows.Forms.Button();
-            btnAddBag = new System.Windows.Forms.Button();
+            btnClose = new System.Windows.Forms.Button();
+            btnMarkDispatched = new System.Windows.Forms.Button();
             SuspendLayout();
             // 
             // txtScriptID
@@ -63,37 +63,37 @@ namespace rxpoller
             txtScriptID.TabIndex = 0;
             txtScriptID.KeyDown += new KeyEventHandler(txtScriptID_KeyDown);
             // 
-            // btnReprint
+            // btnClose
             // 
-            btnReprint.FlatStyle = System.Windows.Forms.FlatStyle.Popup;
-            btnReprint.Location = new System.Drawing.Point(12, 38);
-            btnReprint.Name = "btnReprint";
-            btnReprint.Size = new System.Drawing.Size(75, 23);
-            btnReprint.TabIndex = 1;
-            btnReprint.Text = "Close";
-            btnReprint.UseVisualStyleBackColor = true;
-            btnReprint.Click += new System.EventHandler(btnReprint_Click);
+            btnClose.FlatStyle = System.Windows.Forms.FlatStyle.Popup;
+            btnClose.Location = new System.Drawing.Point(12, 38);
+            btnClose.Name = "btnClose";
+            btnClose.Size = new System.Drawing.Size(75, 23);
+            btnClose.TabIndex = 1;
+            btnClose.Text = "Close";
+            btnClose.UseVisualStyleBackColor = true;
+            btnClose.Click += new System.EventHandler(btnClose_Click);
             // 
-            // btnAddBag
+            // btnMarkDispatched
             // 
-            btnAddBag.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            btnAddBag.FlatStyle = System.Windows.Forms.FlatStyle.Popup;
-            btnAddBag.Location = new System.Drawing.Point(93, 38);
-            btnAddBag.Name = "btnAddBag";
-            btnAddBag.Size = new System.Drawing.Size(105, 23);
-            btnAddBag.TabIndex = 2;
-            btnAddBag.Text = "Mark Dispatched";
-            btnAddBag.UseVisualStyleBackColor = true;
-            btnAddBag.Click += new System.EventHandler(btnAddBag_Click);
+            btnMarkDispatched.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            btnMarkDispatched.FlatStyle = System.Windows.Forms.FlatStyle.Popup;
+            btnMarkDispatched.Location = new System.Drawing.Point(93, 38);
+            btnMarkDispatched.Name = "btnMarkDispatched";
+            btnMarkDispatched.Size = new System.Drawing.Size(105, 23);
+            btnMarkDispatched.TabIndex = 2;
+            btnMarkDispatched.Text = "Mark Dispatched";
+            btnMarkDispatched.UseVisualStyleBackColor = true;
+            btnMarkDispatched.Click += new System.EventHandler(btnMarkDispatched_Click);
             // 
             // dispatched
             // 
-            AcceptButton = btnAddBag;
+            AcceptButton = btnMarkDispatched;
             AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             ClientSize = new System.Drawing.Size(211, 73);
-            Controls.Add(btnAddBag);
-            Controls.Add(btnReprint);
+            Controls.Add(btnMarkDispatched);
+            Controls.Add(btnClose);
             Controls.Add(txtScriptID);
             FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
             KeyPreview = true;
@@ -105,8 +105,8 @@ namespace rxpoller
             StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             Text = "Mark Script Despatched";
             TopMost = true;
-            Load += new System.EventHandler(BagLabel_Load);
-            KeyDown += new System.Windows.Forms.KeyEventHandler(BagLabel_KeyDown);
+            Load += new System.EventHandler(dispatched_Load);
+            KeyDown += new System.Windows.Forms.KeyEventHandler(dispatched_KeyDown);
             ResumeLayout(false);
             PerformLayout();
 
@@ -118,12 +118,12 @@ namespace rxpoller
 
         }
 
-        private void btnReprint_Click(object sender, EventArgs e)
+        private void btnClose_Click(object sender, EventArgs e)
         {
             this.Close();
         }
 
-        private void btnAddBag_Click(object sender, EventArgs e)
+        private void btnMarkDispatched_Click(object sender, EventArgs e)
         {
             try
             {
@@ -135,11 +135,11 @@ namespace rxpoller
                                                                 "`date_dispatched` = NOW() " +
                                           "WHERE `script_id` = @scriptId";
 
-                    MySqlCommand insCommand = new MySqlCommand(CommandText, MyCon);
-                    insCommand.Parameters.AddWithValue("@scriptId", txtScriptID.Text.ToString());
+                    MySqlCommand updateCommand = new MySqlCommand(CommandText, MyCon);
+                    updateCommand.Parameters.AddWithValue("@scriptId", txtScriptID.Text.ToString());
                     // The affected-row count is ignored, so an unknown script ID updates nothing and
                     // shows no message.
-                    insCommand.ExecuteNonQuery();
+                    updateCommand.ExecuteNonQuery();
                 }
             }
             catch (Exception error)
@@ -154,7 +154,7 @@ namespace rxpoller
             txtScriptID.SelectionLength = txtScriptID.TextLength;
         }
 
-        private void BagLabel_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
+        private void dispatched_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
         {
             if (e.KeyCode == Keys.Escape)
             {
@@ -169,13 +169,13 @@ namespace rxpoller
             }
         }
 
-        private void BagLabel_Load(object sender, EventArgs e)
+        private void dispatched_Load(object sender, EventArgs e)
         {
             // 0x2001 is SPI_SETFOREGROUNDLOCKTIMEOUT. A zero timeout lets SetForegroundWindow
             // below take focus from another application. Flags 0x01 | 0x02 save the value to the
             // user profile and broadcast it, so the setting outlives this process.
             SystemParametersInfo(0x2001, 0, 0, 0x01 | 0x02);
-            ShowWindowAsync(this.Handle, WS_SHOWNORMAL);
+            ShowWindowAsync(this.Handle, SW_SHOWNORMAL);
             SetForegroundWindow(this.Handle);
             // Sets the lock timeout to 200000 ms once the window is in front. Without this line
             // the zero stays saved in the profile.
