@@ -32,15 +32,14 @@ namespace exceptional
 			Process.Start(new ProcessStartInfo(hTicket.NavigateUri.ToString()));		
 		}
 
-		private void Button_Click(object sender, RoutedEventArgs e)
+		private void btnEnd_Click(object sender, RoutedEventArgs e)
 		{
 			this.Close();
 		}
 
-		private void Button_Click_1(object sender, RoutedEventArgs e)
+		private void btnMoreInfo_Click(object sender, RoutedEventArgs e)
 		{
-			moreinfo _l = new moreinfo();
-			_l.ShowDialog();
+			new moreinfo().ShowDialog();
 		}
 
 		/// <summary>

@@ -129,8 +129,7 @@ namespace exceptional
 				// A missing ticketurl setting reads as "", which removes the pTicket paragraph.
 				if (_sTicketUrl.Length > 0)
 				{
-					Uri _u = new Uri(_sTicketUrl);
-					_ev.hTicket.NavigateUri = _u;
+					_ev.hTicket.NavigateUri = new Uri(_sTicketUrl);
 				}
 				else
 				{				
@@ -188,7 +187,7 @@ namespace exceptional
 		/// header goes only into the first string built in the process, since _bHeader is never
 		/// reset.
 		/// </summary>
-		private static string ExceptionToString(Exception objExecption)
+		private static string ExceptionToString(Exception objException)
 		{
 			//Gets the entire stack trace with a little formatting
 			StringBuilder sb = new StringBuilder();
@@ -203,7 +202,7 @@ namespace exceptional
 			// replaces its own value with the error message.
 			try
 			{
-				sb.Append(objExecption.Source);
+				sb.Append(objException.Source);
 			}
 			catch (Exception excdd1)
 			{
@@ -213,7 +212,7 @@ namespace exceptional
 			sb.Append("Exception Type:".PadRight(40));
 			try
 			{
-				sb.Append(objExecption.GetType().FullName);
+				sb.Append(objException.GetType().FullName);
 			}
 			catch (Exception excdd2)
 			{
@@ -223,7 +222,7 @@ namespace exceptional
 			sb.Append("Exception Message:".PadRight(40));
 			try
 			{
-				sb.Append(objExecption.Message);
+				sb.Append(objException.Message);
 			}
 			catch (Exception excdd3)
 			{
@@ -233,7 +232,7 @@ namespace exceptional
 			sb.Append("Exception Target Site:".PadRight(40));
 			try
 			{
-				sb.Append(objExecption.TargetSite.Name);
+				sb.Append(objException.TargetSite.Name);
 			}
 			catch (Exception excdd4)
 			{
@@ -243,16 +242,15 @@ namespace exceptional
 
 			try
 			{
-				string strStackTrace = EnhancedStackTrace(objExecption);
-				sb.Append(strStackTrace);
+				sb.Append(EnhancedStackTrace(objException));
 			}
 			catch (Exception excdd5)
 			{
 				sb.Append(excdd5.Message);
 			}
-			if ((objExecption.InnerException != null))
+			if (objException.InnerException != null)
 			{
-				sb.Append(Environment.NewLine).Append("(Inner Exception)").Append(Environment.NewLine).Append(indent(ExceptionToString(objExecption.InnerException))).Append(Environment.NewLine).Append("(Outer Exception)").Append(Environment.NewLine);
+				sb.Append(Environment.NewLine).Append("(Inner Exception)").Append(Environment.NewLine).Append(indent(ExceptionToString(objException.InnerException))).Append(Environment.NewLine).Append("(Outer Exception)").Append(Environment.NewLine);
 			}
 
 			return sb.ToString();
@@ -645,7 +643,7 @@ namespace exceptional
 			sb.Append("---- Stack Trace ----").Append(Environment.NewLine);
 
 			int i = 0;
-			while ((i < objStackTrace.FrameCount))
+			while (i < objStackTrace.FrameCount)
 			{
 				StackFrame sf = objStackTrace.GetFrame(i);
 				MemberInfo method = sf.GetMethod();
@@ -707,7 +705,7 @@ namespace exceptional
 			sb.Append("       ");
 
 			// Without a source file the native offset is shown, so 42 prints as "00042".
-			if ((sf.GetFileName() == null || sf.GetFileName().Length == 0))
+			if (sf.GetFileName() == null || sf.GetFileName().Length == 0)
 			{
 				//No source available...guess it's not PDB/Debug build
 				sb.Append(System.IO.Path.GetFileName(ParentAssembly().CodeBase));
@@ -787,7 +785,7 @@ namespace exceptional
 		{
 			try
 			{
-				return (String) ConfigurationManager.AppSettings.Get(path).ToString();
+				return ConfigurationManager.AppSettings.Get(path).ToString();
 			}
 			catch
 			{
