@@ -73,7 +73,7 @@ namespace rxassist_wpf
         {
             get
             {
-                string[] parts = filedb.ToString().Split('\\');
+                string[] parts = filedb.Split('\\');
                 int i = parts.Count();
                 string connectString = "";
 

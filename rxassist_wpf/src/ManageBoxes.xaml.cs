@@ -288,20 +288,20 @@ namespace rxassist_wpf
                 DataRowView boxRow = (DataRowView)dgBoxes.SelectedItems[0];
                 ComboBoxItem newItem = (ComboBoxItem)comboScheduled.SelectedItem;
 
-                string test1, test2;
+                string storedState, chosenState;
                 // The stored state is compared with the choice, and nothing is written when they
                 // match, so an existing date is not reset to today.
                 if (boxRow["scheduled_date"] == DBNull.Value)
                 {
-                    test1 = "No";
+                    storedState = "No";
                 }
                 else
                 {
-                    test1 = "Yes";
+                    storedState = "Yes";
                 }
-                test2 = newItem.Content.ToString();
+                chosenState = newItem.Content.ToString();
 
-                if (test1 != test2)
+                if (storedState != chosenState)
                 {
                     if (newItem.Content.ToString() == "No")
                     {

@@ -24,10 +24,8 @@ namespace rxassist_wpf
         #region ID checking
         public static bool isNumeric(object Expression)
         {
-            bool functionReturnValue = false;
             double result;
-            functionReturnValue = double.TryParse(Convert.ToString(Expression), System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo, out result);
-            return functionReturnValue;
+            return double.TryParse(Convert.ToString(Expression), System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo, out result);
         }
         public static bool isID(string _id)
         {
@@ -37,7 +35,7 @@ namespace rxassist_wpf
                 return false;
             }
 
-            if (id.ToString().StartsWith("I") && isNumeric(id.ToString().Replace("I", "")))
+            if (id.StartsWith("I") && isNumeric(id.Replace("I", "")))
             {
                 return true;
             }
@@ -84,7 +82,7 @@ namespace rxassist_wpf
                 return false;
             }
 
-            if (box.ToString().StartsWith("B") && isNumeric(box.ToString().Replace("B", "")))
+            if (box.StartsWith("B") && isNumeric(box.Replace("B", "")))
             {
                 return true;
             }
@@ -131,7 +129,7 @@ namespace rxassist_wpf
                 return false;
             }
 
-            if (isNumeric(script.ToString().Replace("PRX", "")))
+            if (isNumeric(script.Replace("PRX", "")))
             {
                 return true;
             }

@@ -259,7 +259,7 @@ namespace rxassist_wpf
             
             if (all)
             {
-                sb.Append(string.Format("Homes: All"));
+                sb.Append("Homes: All");
             }
             else
             {

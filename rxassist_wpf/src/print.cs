@@ -95,7 +95,7 @@ namespace rxassist_wpf
                 {
                     try
                     {
-                        report.Load(Path.ToString());
+                        report.Load(Path);
                         report.Database.Tables[0].SetDataSource(ds);
                     }
                     catch (System.Exception)
@@ -143,7 +143,7 @@ namespace rxassist_wpf
                             {
                                 // Removing the leading 'x' leaves the two hex digits, e.g. "x1B"
                                 // becomes "1B", which parses to 27.
-                                string temp = cutCode[i].Remove(0, 1).ToString();
+                                string temp = cutCode[i].Remove(0, 1);
                                 int value = int.Parse(temp, System.Globalization.NumberStyles.HexNumber);
                                 cutCodeCombined += (char)value;
                             }
@@ -151,7 +151,7 @@ namespace rxassist_wpf
                         // The cut is sent only when the setting itself is non-empty; the built-in
                         // default above is used for parsing but never sent if the setting is
                         // unset.
-                        if (set.GetSetting("Printing/BagLabel/CutCode", "").ToString().Trim().Length > 0)
+                        if (set.GetSetting("Printing/BagLabel/CutCode", "").Trim().Length > 0)
                         {
                             RawPrint.PrintThroughDriver.SendStringToPrinter(set.GetSetting("Printing/BagLabel/Printer", ""), cutCodeCombined);
                         }
@@ -203,7 +203,7 @@ namespace rxassist_wpf
                 {
                     try
                     {
-                        report.Load(Path.ToString());
+                        report.Load(Path);
                         report.Database.Tables[0].SetDataSource(ds);
                     }
                     catch (System.Exception)
@@ -240,14 +240,14 @@ namespace rxassist_wpf
                         {
                             if (cutCode[i].Length == 3)
                             {
-                                string temp = cutCode[i].Remove(0, 1).ToString();
+                                string temp = cutCode[i].Remove(0, 1);
                                 int value = int.Parse(temp, System.Globalization.NumberStyles.HexNumber);
                                 cutCodeCombined += (char)value;
                             }
                         }
                         // The cut is skipped when the BoxLabel cut-code setting is absent or
                         // blank.
-                        if (set.GetSetting("Printing/BoxLabel/CutCode", "").ToString().Trim().Length > 0)
+                        if (set.GetSetting("Printing/BoxLabel/CutCode", "").Trim().Length > 0)
                         {
                             RawPrint.PrintThroughDriver.SendStringToPrinter(set.GetSetting("Printing/BoxLabel/Printer", ""), cutCodeCombined);
                         }
@@ -312,7 +312,7 @@ namespace rxassist_wpf
 
             using (ReportDocument report = new ReportDocument())
             {
-                report.Load(Path.ToString());
+                report.Load(Path);
                 // SetDataSource on the whole report binds both tblScript and tblHomes, unlike the
                 // label reports that bind only table 0.
                 report.SetDataSource(ds);
@@ -386,7 +386,7 @@ namespace rxassist_wpf
 
             using (ReportDocument report = new ReportDocument())
             {
-                report.Load(Path.ToString());
+                report.Load(Path);
                 report.SetDataSource(ds);
 
                 if (set.GetSetting("Printing/Detailsheet/Orientation", "") == "Portrait")
@@ -452,7 +452,7 @@ namespace rxassist_wpf
                 {
                     try
                     {
-                        report.Load(Path.ToString());
+                        report.Load(Path);
                         report.Database.Tables[0].SetDataSource(ds);
                     }
                     catch (System.Exception)
@@ -488,13 +488,13 @@ namespace rxassist_wpf
                         {
                             if (cutCode[i].Length == 3)
                             {
-                                string temp = cutCode[i].Remove(0, 1).ToString();
+                                string temp = cutCode[i].Remove(0, 1);
                                 int value = int.Parse(temp, System.Globalization.NumberStyles.HexNumber);
                                 cutCodeCombined += (char)value;
                             }
                         }
                         // No cut is sent unless the IDLabel cut-code setting is non-blank.
-                        if (set.GetSetting("Printing/IDLabel/CutCode", "").ToString().Trim().Length > 0)
+                        if (set.GetSetting("Printing/IDLabel/CutCode", "").Trim().Length > 0)
                         {
                             RawPrint.PrintThroughDriver.SendStringToPrinter(set.GetSetting("Printing/IDLabel/Printer", ""), cutCodeCombined);
                         }

@@ -136,7 +136,7 @@ namespace rxpoller
                                           "WHERE `script_id` = @scriptId";
 
                     MySqlCommand updateCommand = new MySqlCommand(CommandText, MyCon);
-                    updateCommand.Parameters.AddWithValue("@scriptId", txtScriptID.Text.ToString());
+                    updateCommand.Parameters.AddWithValue("@scriptId", txtScriptID.Text);
                     // The affected-row count is ignored, so an unknown script ID updates nothing and
                     // shows no message.
                     updateCommand.ExecuteNonQuery();
@@ -244,7 +244,7 @@ namespace rxpoller
 
                 try
                 {
-                    cryRpt.Load(ReportName.ToString());
+                    cryRpt.Load(ReportName);
                     cryRpt.Database.Tables["tblScript"].SetDataSource(dataSet);
 
                 }
@@ -285,7 +285,7 @@ namespace rxpoller
                         {
                             // The first character is dropped without being checked, and the other
                             // two are read as hex. So "x1B" gives 27 and "x64" gives 100.
-                            string hexcode = Code.Remove(0, 1).ToString();
+                            string hexcode = Code.Remove(0, 1);
                             // Non-hex digits throw FormatException here, after the label has
                             // already printed. The catch below shows it and no cut is sent.
                             int value = Int32.Parse(hexcode, System.Globalization.NumberStyles.HexNumber);
@@ -295,7 +295,7 @@ namespace rxpoller
 
                     // This reads the setting with a blank default. When the key is absent nothing
                     // is sent, so the built-in default above only ever gets parsed.
-                    if (settings.GetSetting("Printing/BagLabel/CutCode", "").ToString().Trim().Length != 0)
+                    if (settings.GetSetting("Printing/BagLabel/CutCode", "").Trim().Length != 0)
                     {
                         RawPrint.PrintThroughDriver.SendStringToPrinter(settings.GetSetting("Printing/BagLabel/Printer", ""), pCut);
                     }
@@ -358,7 +358,7 @@ namespace rxpoller
 
                 try
                 {
-                    cryRpt.Load(ReportName.ToString());
+                    cryRpt.Load(ReportName);
                     // This binds by index, so the template's first table must be the one fed from
                     // tblPatients.
                     cryRpt.Database.Tables[0].SetDataSource(dataSet);
@@ -391,7 +391,7 @@ namespace rxpoller
                     {
                         if (Code.Length == 3)
                         {
-                            string hexcode = Code.Remove(0, 1).ToString();
+                            string hexcode = Code.Remove(0, 1);
                             int value = Int32.Parse(hexcode, System.Globalization.NumberStyles.HexNumber);
                             pCut += (char)value;
                         }
@@ -399,7 +399,7 @@ namespace rxpoller
 
                     // The same cut-code rules as the bag label apply: codes are sent only when
                     // this setting is non-blank.
-                    if (settings.GetSetting("Printing/IDLabel/CutCode", "").ToString().Trim().Length != 0)
+                    if (settings.GetSetting("Printing/IDLabel/CutCode", "").Trim().Length != 0)
                     {
                         RawPrint.PrintThroughDriver.SendStringToPrinter(settings.GetSetting("Printing/IDLabel/Printer", ""), pCut);
                     }
